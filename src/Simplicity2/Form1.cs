@@ -12,7 +12,6 @@ namespace Simplicity2
     using System.Collections;
     using System.Threading;
     using System.Net;
-    using Org.Mentalis.Security.Certificates;
     using jabber.client;
     using jabber;
 
