@@ -770,10 +770,8 @@ namespace Simplicity2
         }
 
         private void timer1_Tick(object sender, System.EventArgs e) {
-            Int32 scrollVal = ((ScrollBar)myGrid.Controls[1]).Value;      //vertical scroll bar for DataGrid
             // Each auto-refresh tick reloads the current tab.
             this.processTab();
-            scrollVal = ((ScrollBar)myGrid.Controls[1]).Value;
         }
 
         private void exitMenuItem_Click(object sender, System.EventArgs e) {
