@@ -374,6 +374,7 @@ namespace Simplicity2
                 tempConn.contact2Office = (string)myGrid[17,1];
                 tempConn.contact2Mobile = (string)myGrid[18,1];
                 tempConn.contact2Fax = (string)myGrid[19,1];
+                Module.fileChanged = true;
             }
         }
 
