@@ -96,7 +96,7 @@ public static class Ui
     /// <summary>
     /// Answers the next dialog of type T (a MessageBox when T is Form) once it is shown.
     /// </summary>
-    public static void Answer<T>(Action<T> answer) where T : Form
+    public static void Answer<T>(Action<T> answer, Func<T, bool> accept = null) where T : Form
     {
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
         timer.Interval = 100;
@@ -104,7 +104,7 @@ public static class Ui
         {
             foreach (Form open in Application.OpenForms)
             {
-                if (open is T && !(open is Form1) && open.Visible && (typeof(T) != typeof(Form) || open.GetType().Name.Contains("MessageBox")))
+                if (open is T && !(open is Form1) && open.Visible && (typeof(T) != typeof(Form) || open.GetType().Name.Contains("MessageBox")) && (accept == null || accept((T)open)))
                 {
                     timer.Stop();
                     answer((T)open);
@@ -123,10 +123,11 @@ public static class Ui
         Answer<Form>(box =>
         {
             string text = "";
-            foreach (Control c in box.Controls) if (!(c is Button)) text += c.Text;
+            foreach (FieldInfo f in box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (f.FieldType == typeof(string)) text += f.GetValue(box);
             if (said != null) said(text);
             foreach (Control c in box.Controls) if (c is Button && c.Text.Replace("&", "") == button) ((Button)c).PerformClick();
-        });
+        }, box => { foreach (Control c in box.Controls) if (c is Button && c.Text.Replace("&", "") == button) return true; return false; });
     }
 
     public static void WaitFor(Func<bool> condition, int seconds = 15)
