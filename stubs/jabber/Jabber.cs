@@ -182,7 +182,7 @@ namespace jabber.client
                     stream = tcp.GetStream();
                 }
                 OpenStream();
-                XmlElement el = Next();
+                XmlElement el;
                 Send("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>"
                     + Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + User + "\0" + Password)) + "</auth>");
                 if (Next().LocalName != "success") throw new Exception("Authentication failed for " + User + "@" + Server);
@@ -213,16 +213,31 @@ namespace jabber.client
             Send("<?xml version='1.0'?><stream:stream to='" + Server + "' xmlns='jabber:client' xmlns:stream='" + Streams + "' version='1.0'>");
             reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit });
             reader.MoveToContent();
-            Next();
+            Next();     // the stream's features
         }
 
-        // The next child of the stream, or null when the stream ends.
+        // The next child of the stream, or null when the stream ends. Elements are built from the
+        // reader by hand: XmlDocument.ReadNode reads on past the element and would wait for more.
         private XmlElement Next()
         {
-            reader.Read();
-            reader.MoveToContent();
-            if (reader.NodeType != XmlNodeType.Element) return null;
-            return (XmlElement)Document.ReadNode(reader);
+            do {
+                if (!reader.Read()) return null;
+            } while (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement);
+            return reader.NodeType == XmlNodeType.Element ? ReadElement() : null;
+        }
+
+        private XmlElement ReadElement()
+        {
+            XmlElement el = Document.CreateElement(reader.Prefix, reader.LocalName, reader.NamespaceURI);
+            bool empty = reader.IsEmptyElement;
+            while (reader.MoveToNextAttribute())
+                if (reader.Prefix != "xmlns" && reader.Name != "xmlns") el.SetAttribute(reader.LocalName, reader.Value);
+            reader.MoveToElement();
+            while (!empty && reader.Read() && reader.NodeType != XmlNodeType.EndElement) {
+                if (reader.NodeType == XmlNodeType.Element) el.AppendChild(ReadElement());
+                else if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA) el.AppendChild(Document.CreateTextNode(reader.Value));
+            }
+            return el;
         }
 
         private void Dispatch(XmlElement el)
