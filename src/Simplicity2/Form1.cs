@@ -314,7 +314,7 @@ namespace Simplicity2
                 // Selection moves to the parent before removal so SelectedNode never refers to a
                 // detached node.
                 treeView1.SelectedNode = pNode;
-                treeView1.Nodes.Remove (selNode);
+                selNode.Remove ();
             }
             Module.fileChanged = true;
         }
