@@ -36,7 +36,6 @@ namespace Simplicity2
             this.dataGrid1.CaptionVisible = false;
             this.dataGrid1.Location = new System.Drawing.Point(0, 0);
             this.dataGrid1.Name = "dataGrid1";
-            this.dataGrid1.ReadOnly = true;
             this.dataGrid1.Size = new System.Drawing.Size(720, 330);
             this.dataGrid1.DoubleClick += new System.EventHandler(this.doubleClickGrid);
             this.dataGrid1.Resize += new System.EventHandler(this.dataGrid1_Resize);
