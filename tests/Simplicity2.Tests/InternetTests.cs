@@ -128,7 +128,7 @@ public class InternetTests
             Ui.Click(form, "updateBuildingInfoBtn_Click");
             XmlDocument units = new XmlDocument();
             string file = Path.Combine(Ui.Run, "trans1.xml");
-            Ui.WaitFor(() => { units.Load(file); return units.DocumentElement.GetAttribute("contact2Mobile") != ""; });
+            Ui.WaitFor(() => { try { units.Load(file); } catch (XmlException) { return false; } return units.DocumentElement.GetAttribute("contact2Mobile") != ""; });
             Assert.Equal("New Hall", units.DocumentElement.GetAttribute("buildingName"));
             Assert.Equal("Springfield", units.DocumentElement.GetAttribute("city"));
             grid[4, 1] = "Town Hall";

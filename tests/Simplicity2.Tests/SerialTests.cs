@@ -144,6 +144,8 @@ public class SerialTests
             units.Load(Path.Combine(Ui.Run, "serial.xml"));
             Assert.Equal("75", units.SelectSingleNode("/units/unit[@address='1']/register[@number='18']/@value").Value);
             Assert.Equal("11", units.SelectSingleNode("/units/unit[@address='1']/register[@number='19']/@value").Value);
+            Ui.Call(form, "writeRegister", Form1.globalConnections[0], 1, 18, 50);
+            Ui.Call(form, "writeRegister", Form1.globalConnections[0], 1, 19, 0);
             Ui.Stop(form);
         });
     }

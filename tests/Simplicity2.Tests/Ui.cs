@@ -18,6 +18,7 @@ public static class Ui
     private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
     private static Thread thread;
     public static readonly string Run = Environment.GetEnvironmentVariable("SIMPLICITY_RUN");
+    private static readonly System.Collections.ArrayList answers = new System.Collections.ArrayList();
 
     public static void Do(Action test)
     {
@@ -38,9 +39,13 @@ public static class Ui
     public static Form1 Start()
     {
         Directory.SetCurrentDirectory(Run);
+        foreach (System.Windows.Forms.Timer left in answers) left.Stop();
+        answers.Clear();
         Form1.globalConnections.Clear();
         Form1.alarmList.Clear();
-        Module.fileChanged = false;
+        Form1.jabberRoster.Clear();
+        Form1.onlineJabberRoster.Clear();
+        Module.fileChanged = Module.connectedToInternet = Module.jabberReconnecting = false;
         Form1 form = new Form1();
         // Under the test host Mono sets the menu before it has made the window's handle.
         IntPtr handle = form.Handle;
@@ -99,6 +104,7 @@ public static class Ui
     public static void Answer<T>(Action<T> answer, Func<T, bool> accept = null) where T : Form
     {
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+        answers.Add(timer);
         timer.Interval = 100;
         timer.Tick += delegate
         {
