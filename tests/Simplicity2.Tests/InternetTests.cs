@@ -9,11 +9,11 @@ using Module = Simplicity2.Module;
 
 public class InternetTests
 {
-    private static Form1 Connect(string password = "secret")
+    private static Form1 Connect()
     {
         Form1 form = Ui.Start();
         Module.jabberUser = "pc1";
-        Module.jabberPassword = password;
+        Module.jabberPassword = "secret";
         Ui.Toolbar(form, 7);
         return form;
     }
@@ -48,9 +48,12 @@ public class InternetTests
     {
         Ui.Do(() =>
         {
+            Form1 form = Ui.Start();
+            Module.jabberUser = "pc1";
+            Module.jabberPassword = "wrong";
             string said = null;
             Ui.Reply("OK", text => said = text);
-            Form1 form = Connect("wrong");
+            Ui.Toolbar(form, 7);
             Ui.WaitFor(() => said != null);
             Assert.Contains("Authentication failed", said);
             Assert.False(Module.connectedToInternet);
