@@ -84,12 +84,8 @@ namespace Simplicity2
         /// runs out.
         /// </summary>
         private void jabberSend (string snid, string frame) {
-            jabber.protocol.client.Message msgNode = new jabber.protocol.client.Message (Form1.jabberClient1.Document);
-            msgNode.Type = jabber.protocol.client.MessageType.chat;
-            msgNode.To = new jabber.JID (snid + "@chat.example");
-            msgNode.Body = frame;
             Module.messageTransferDone = 0;
-            Form1.jabberClient1.Write (msgNode);
+            this.jabberWrite (snid, frame);
             this.jabberTimer.Start ();
             while (Module.messageTransferDone == 0) {
                 Application.DoEvents ();
@@ -270,13 +266,17 @@ namespace Simplicity2
             }
         }
 
-        private void jabberBulkData (string snid) {
-            string hex = "FF2B9003";
+        private void jabberWrite (string snid, string frame) {
             jabber.protocol.client.Message msgNode = new jabber.protocol.client.Message (Form1.jabberClient1.Document);
             msgNode.Type = jabber.protocol.client.MessageType.chat;
             msgNode.To = new jabber.JID (snid + "@chat.example");
-            msgNode.Body = ":" + hex + System.Convert.ToString (calculate_LRC2 (hex), 16).PadLeft (2, '0');
+            msgNode.Body = frame;
             Form1.jabberClient1.Write (msgNode);
+        }
+
+        private void jabberBulkData (string snid) {
+            string hex = "FF2B9003";
+            this.jabberWrite (snid, ":" + hex + System.Convert.ToString (calculate_LRC2 (hex), 16).PadLeft (2, '0'));
         }
 
         private void jabberBulkDataWaitForReply (string snid) {
