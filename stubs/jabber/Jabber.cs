@@ -182,7 +182,6 @@ namespace jabber.client
                     stream = tcp.GetStream();
                 }
                 OpenStream();
-                XmlElement el;
                 Send("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>"
                     + Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + User + "\0" + Password)) + "</auth>");
                 if (Next().LocalName != "success") throw new Exception("Authentication failed for " + User + "@" + Server);
@@ -193,7 +192,7 @@ namespace jabber.client
                 Send("<presence/>");
                 connected = true;
                 Raise(OnAuthenticate, this);
-                while ((el = Next()) != null) Dispatch(el);
+                for (XmlElement el = Next(); el != null; el = Next()) Dispatch(el);
             }
             catch (Exception ex) {
                 if (!connected) Raise(OnError, this, ex);
