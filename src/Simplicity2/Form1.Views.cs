@@ -85,6 +85,7 @@ namespace Simplicity2
         private void closeMenuItem_Click(object sender, System.EventArgs e) {
             if (this.offerToSave ()) {
                 treeView1.Nodes[0].Nodes.Clear ();
+                treeView1.Focus ();
                 tabControl1.TabPages.Clear ();
                 globalConnections.Clear ();
                 currentFileName = null;
@@ -122,6 +123,7 @@ namespace Simplicity2
             newDoc.Load (fileName);
             TreeNode connectionsNode = treeView1.Nodes[0];
             connectionsNode.Nodes.Clear ();
+            treeView1.Focus ();
             tabControl1.TabPages.Clear ();
             globalConnections.Clear ();
             foreach (XmlNode connectionElement in newDoc.FirstChild.ChildNodes) {
@@ -185,6 +187,7 @@ namespace Simplicity2
 
         #region TreeView Tab Functions
         private void treeView1_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e) {
+            treeView1.Focus ();     // Mono's TabControl throws when Clear removes the page that holds the focus
             tabControl1.TabPages.Clear ();
             if (e.Node.Parent == null) {
                 return;

@@ -110,7 +110,9 @@ public class InternetTests
             Form1 form = Connect();
             Online(form, "trans1");
             ((SimplicityConnection)Form1.globalConnections[0]).city = "";
-            Ui.Click(form, "getBuildingInfoBtn_Click");
+            Button get = Ui.Get<Button>(form, "getBuildingInfoBtn");
+            get.Focus();
+            get.PerformClick();
             DataGrid grid = Ui.Get<DataGrid>(form, "myGrid");
             Assert.Equal("Springfield", grid[7, 1]);
             Assert.Equal("555-0100", grid[12, 1]);

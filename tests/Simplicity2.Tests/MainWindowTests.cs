@@ -59,7 +59,11 @@ public class MainWindowTests
         Ui.Do(() =>
         {
             Form1 form = Ui.Start();
-            Ui.AddConnection(form, "Line", 1, "", 3);
+            TreeNode line = Ui.AddConnection(form, "Line", 1, "", 3);
+            Ui.Select(form, line);
+            DataGrid grid = Ui.Get<DataGrid>(form, "myGrid");
+            grid.Focus();
+            grid.CurrentCell = new DataGridCell(7, 1);
             Ui.Reply("Cancel");
             Ui.Click(form, "closeMenuItem_Click");
             Assert.Single(Ui.Root(form).Nodes);
