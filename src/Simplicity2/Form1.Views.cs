@@ -187,6 +187,11 @@ namespace Simplicity2
 
         #region TreeView Tab Functions
         private void treeView1_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e) {
+            // Mono's tree still takes the mouse while disableControls has locked it, and a transporter
+            // request's wait lets it select again inside this view's build: that click is dropped.
+            if (e.Action == TreeViewAction.ByMouse && !treeView1.Enabled) {
+                return;
+            }
             treeView1.Focus ();     // Mono's TabControl throws when Clear removes the page that holds the focus
             tabControl1.TabPages.Clear ();
             if (e.Node.Parent == null) {

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
@@ -152,6 +153,16 @@ public class InternetTests
             TreeNode node = Online(form, "trans1");
             Ui.Toolbar(form, 2);
             Assert.Equal(new[] { "Boiler", "Lights" }, new[] { node.Nodes[0].Text, node.Nodes[1].Text });
+            // A mouse click: the button comes up while the unit's first value is awaited.
+            TreeView tree = Ui.Get<TreeView>(form, "treeView1");
+            MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, node.Nodes[0].Bounds.X + 2, node.Nodes[0].Bounds.Y + 2, 0);
+            tree.BeginInvoke((Action)(() => Ui.Call(tree, "OnMouseUp", click)));
+            Ui.Call(tree, "OnMouseDown", click);
+            TabControl tabs = Ui.Get<TabControl>(form, "tabControl1");
+            Assert.Equal(2, tabs.TabPages.Count);
+            Assert.Equal("21.5", Ui.Get<DataTable>(form, "dataTable1").Rows[0][1]);
+            tabs.SelectedIndex = 1;
+            Assert.Equal("7.0", Ui.Get<DataTable>(form, "dataTable1").Rows[0][1]);
             Ui.Stop(form);
         });
     }
