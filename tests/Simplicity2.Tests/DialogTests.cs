@@ -63,7 +63,8 @@ public class DialogTests
             Ui.AddConnection(form, "Hall", 1, "", 1);
             Ui.Select(form, line);
             Ui.Click(form, "contextMenuRenameConnection");
-            Ui.Call(form, "treeView1_AfterLabelEdit", form, new NodeLabelEditEventArgs(line, "Boiler Room"));
+            Ui.Get<TreeView>(form, "treeView1").Controls[0].Text = "Boiler Room";
+            line.EndEdit(false);
             Assert.Equal("Boiler Room", ((SimplicityConnection)Form1.globalConnections[0]).name);
             Ui.Click(form, "contextMenuDeleteNode");
             Assert.Equal("Hall", Ui.Root(form).Nodes[0].Text);
