@@ -5,7 +5,9 @@
 #     transporter granting security level 1), trans2 (one granting none) and trans3 (for the
 #     tests to start), password "secret";
 #   stubs/SimplicityDevice as the units on line COM1 (a socat pty) and as trans1 and trans2;
-#   stubs/ptyline.c, preloaded so that Mono's SerialPort opens the pty.
+#   stubs/ptyline.c, preloaded so that Mono's SerialPort opens the pty;
+#   the printer: Debian's CUPS (cupsd, started when none runs) with its PDF printer as the default
+#     queue "PDF", so that Print writes a PDF under ~/PDF.
 # Each stand-in gets its own copy of stubs/units.xml in $SIMPLICITY_RUN.
 set -e
 top=$(cd "$(dirname "$0")/.." && pwd)
@@ -28,6 +30,13 @@ done
 prosody -F --config "$cfg" &
 pids=$!
 trap 'kill $pids 2>/dev/null; pkill -f "$SIMPLICITY_RUN" || true' EXIT
+if ! pgrep -x cupsd >/dev/null; then
+    cupsd -f &
+    pids="$pids $!"
+    for i in $(seq 50); do lpstat -r | grep -qx 'scheduler is running' && break; sleep 0.2; done
+fi
+lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
+lpadmin -d PDF
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/5222) 2>/dev/null && break; sleep 0.2; done
 cd "$SIMPLICITY_RUN"
 for name in serial trans1 trans2 trans3; do cp "$top/stubs/units.xml" $name.xml; done
