@@ -15,7 +15,8 @@ export SIMPLICITY_RUN=${SIMPLICITY_RUN:-/tmp/simplicity2}
 export SIMPLICITY_DEVICE=$top/stubs/SimplicityDevice/bin/Debug/net48/SimplicityDevice.exe
 export SIMPLICITY_EXE=$top/src/Simplicity2/bin/Debug/net48/Simplicity2.exe
 pkill -f "$SIMPLICITY_RUN" || true
-rm -rf "$SIMPLICITY_RUN"
+# What this script left there last time goes; a user's files there stay.
+rm -rf "$SIMPLICITY_RUN"/{prosody,certs,prosody.pid,prosody.log,ptyline.so,COM1,serial.xml,trans?.xml}
 mkdir -p "$SIMPLICITY_RUN/prosody" "$SIMPLICITY_RUN/certs"
 dotnet build "$top/stubs/SimplicityDevice" >/dev/null
 dotnet build "$top/src/Simplicity2" >/dev/null
