@@ -31,7 +31,7 @@ namespace Simplicity2
             alarmList.Add (startAlarm);
             xmlDoc = new XmlDocument ();
             xmlDoc.Load (this.programDirectory + "Devices.xml");
-            root = xmlDoc.FirstChild;
+            root = xmlDoc.DocumentElement;
             treeView1.Nodes.Add (new TreeNode ("Simplicity Connections", 0, 0));
             autoScanAlarmTimer.Interval = Module.alarmAutoScanFrequency * 60000;
             this.startAutoScanAlarmTimer ();
@@ -126,7 +126,7 @@ namespace Simplicity2
             treeView1.Focus ();
             tabControl1.TabPages.Clear ();
             globalConnections.Clear ();
-            foreach (XmlNode connectionElement in newDoc.FirstChild.ChildNodes) {
+            foreach (XmlNode connectionElement in newDoc.DocumentElement.ChildNodes) {
                 SimplicityConnection sc = new SimplicityConnection ();
                 foreach (FieldInfo field in connectionFields ()) {
                     field.SetValue (sc, Convert.ChangeType (connectionElement.Attributes.GetNamedItem (field.Name).Value, field.FieldType));

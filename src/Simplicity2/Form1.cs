@@ -934,8 +934,8 @@ namespace Simplicity2
                 // Loaded alarms are appended to alarmList without clearing it, so a second load
                 // duplicates them. A missing attribute throws.
                 newDoc.Load (this.programDirectory + "Simplicity2.alm");
-                // The document's first child is taken as the alarm root element.
-                XmlNode rootNode = newDoc.FirstChild;
+                // The document element is taken as the alarm root element.
+                XmlNode rootNode = newDoc.DocumentElement;
                 if (rootNode.HasChildNodes == true) {
                     for (int i=0; i<rootNode.ChildNodes.Count; i++) {
                         Alarm tempAlarm = new Alarm();
@@ -1393,7 +1393,7 @@ namespace Simplicity2
             string tempDesc;
             tempDesc = "";
             XmlNode defaultNode = null;
-            XmlNode alarmFile = alarmDesc.FirstChild;
+            XmlNode alarmFile = alarmDesc.DocumentElement;
             // The board group is matched by an ID equal to boardType in decimal. If that group
             // lacks the number, the "default" group is searched wherever it appears in the file.
             // An empty string means neither matched. Every group and entry must carry its ID or

@@ -158,7 +158,7 @@ namespace Simplicity2
                 except.ToString();
                 return;
             }
-            XmlNode child = xmld.FirstChild;
+            XmlNode child = xmld.DocumentElement;
 
             addOptions(child, 10, null);
         }

@@ -125,7 +125,7 @@ namespace Simplicity2
             optionsList.Load(programDirectory + "Alarms.xml");
             string returnString = "";
             XmlNode childNode;
-            options = optionsList.FirstChild;
+            options = optionsList.DocumentElement;
             for (int x1 = 0; x1 < options.ChildNodes.Count; x1++)
             {
                 childNode = options.ChildNodes[x1];

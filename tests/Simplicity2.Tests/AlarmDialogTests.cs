@@ -10,9 +10,9 @@ using Module = Simplicity2.Module;
 
 public class AlarmDialogTests
 {
-    private static Form1 WithAlarms(out TreeNode line)
+    private static Form1 WithAlarms(out TreeNode line, params string[] declared)
     {
-        Form1 form = Ui.Start();
+        Form1 form = Ui.Start(declared);
         Form1.alarmList.RemoveRange(0, Form1.alarmList.Count - 1);
         line = Ui.AddConnection(form, "Line", 1, "", 2);
         Ui.Click(form, "contextMenuScanNodes");
@@ -34,7 +34,7 @@ public class AlarmDialogTests
         Ui.Do(() =>
         {
             TreeNode line;
-            Form1 form = WithAlarms(out line);
+            Form1 form = WithAlarms(out line, "Alarms.xml");
             DataTable rows = null;
             Ui.Answer<showAlarmsDlg>(dialog => { rows = Rows(dialog).Copy(); dialog.Close(); });
             Ui.Toolbar(form, 5);

@@ -121,7 +121,7 @@ public class MainWindowTests
     {
         Ui.Do(() =>
         {
-            Form1 form = Ui.Start();
+            Form1 form = Ui.Start("Alarms.xml");
             TreeNode line = Ui.AddConnection(form, "Line", 1, "", 1);
             Ui.Click(form, "contextMenuScanNodes");
             ((Device)line.Nodes[0].Tag).activeAlarm = 2;

@@ -11,7 +11,7 @@ public class MilleniumDefaultsTests
     {
         Ui.Do(() =>
         {
-            Form1 form = Ui.Start();
+            Form1 form = Ui.Start("milleniumDefaults.xml");
             TreeNode line = Ui.AddConnection(form, "Line", 1, "", 2);
             Ui.AddConnection(form, "Not Scanned", 1, "", 1);
             Ui.Select(form, line);

@@ -18,6 +18,7 @@ public static class Ui
     private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
     private static Thread thread;
     public static readonly string Run = Environment.GetEnvironmentVariable("SIMPLICITY_RUN");
+    private const string Declaration = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
     private static readonly System.Collections.ArrayList answers = new System.Collections.ArrayList();
 
     public static void Do(Action test)
@@ -36,9 +37,18 @@ public static class Ui
         if (error != null) throw new Exception(error.ToString());
     }
 
-    public static Form1 Start()
+    /// <summary>
+    /// Starts Form1 as Main does; the data files named in declared begin with an XML declaration.
+    /// </summary>
+    public static Form1 Start(params string[] declared)
     {
         Directory.SetCurrentDirectory(Run);
+        foreach (string file in new[] { "Alarms.xml", "Devices.xml", "milleniumDefaults.xml" })
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+            string plain = File.ReadAllText(path).Replace(Declaration, "");
+            File.WriteAllText(path, (Array.IndexOf(declared, file) >= 0 ? Declaration : "") + plain);
+        }
         foreach (System.Windows.Forms.Timer left in answers) left.Stop();
         answers.Clear();
         Form1.globalConnections.Clear();

@@ -38,7 +38,7 @@ public class ViewTests
     {
         Ui.Do(() =>
         {
-            Form1 form = Ui.Start();
+            Form1 form = Ui.Start("Devices.xml");
             TreeNode line = Ui.AddConnection(form, "Line", 1, "", 2);
             Ui.Click(form, "contextMenuScanNodes");
             Ui.Select(form, line.Nodes[0]);
