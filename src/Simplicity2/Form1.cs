@@ -335,8 +335,11 @@ namespace Simplicity2
             // Editing is switched off again so labels can only be changed through the rename menu
             // item.
             treeView1.LabelEdit = false;
-            ((SimplicityConnection)globalConnections[Convert.ToInt32 (treeView1.SelectedNode.Tag)]).name = e.Label;
-            Module.fileChanged = true;
+            // An edit that ends with Escape or no change has no label and keeps the name.
+            if (e.Label != null) {
+                ((SimplicityConnection)globalConnections[Convert.ToInt32 (treeView1.SelectedNode.Tag)]).name = e.Label;
+                Module.fileChanged = true;
+            }
         }
 
         private void contextMenuScanAlarms(object sender, System.EventArgs e) {

@@ -66,6 +66,11 @@ public class DialogTests
             Ui.Get<TreeView>(form, "treeView1").Controls[0].Text = "Boiler Room";
             line.EndEdit(false);
             Assert.Equal("Boiler Room", ((SimplicityConnection)Form1.globalConnections[0]).name);
+            Module.fileChanged = false;
+            Ui.Click(form, "contextMenuRenameConnection");
+            Ui.Call(Ui.Get<TreeView>(form, "treeView1").Controls[0], "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            Assert.Equal("Boiler Room", ((SimplicityConnection)Form1.globalConnections[0]).name);
+            Assert.False(Module.fileChanged);
             Ui.Click(form, "contextMenuDeleteNode");
             Assert.Equal("Hall", Ui.Root(form).Nodes[0].Text);
             Assert.Equal("", ((SimplicityConnection)Form1.globalConnections[0]).name);
