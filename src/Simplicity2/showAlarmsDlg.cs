@@ -243,15 +243,21 @@ namespace Simplicity2
             StreamWriter file = File.CreateText(saveFileDialog1.FileName);
             file.WriteLine("\"Connection Name\",\"Device Name\",\"Alarm\",\"Date/Time\",\"Device Address\",");
             Alarm tempAlarm;
-            for (int x1 = 0; x1 < alarmList.Count; x1++)
+            try
             {
-                tempAlarm = (Alarm)alarmList[x1];
-                // Reads alarmList rather than the grid, so start-up markers also get a looked-up
-                // description here. Each field is wrapped in double quotes and every line ends
-                // with a comma, matching the header.
-                file.WriteLine("\""+tempAlarm.connectionName +"\""+","+ "\""+tempAlarm.deviceName +"\""+","+ "\""+getAlarmDescription(tempAlarm.deviceType, tempAlarm.alarmType) +"\""+","+ "\""+tempAlarm.when +"\""+","+ "\""+tempAlarm.deviceAddress +"\""+",");
+                for (int x1 = 0; x1 < alarmList.Count; x1++)
+                {
+                    tempAlarm = (Alarm)alarmList[x1];
+                    // Reads alarmList rather than the grid, so start-up markers also get a looked-up
+                    // description here. Each field is wrapped in double quotes, a quote in a name is
+                    // doubled, and every line ends with a comma, matching the header.
+                    file.WriteLine("\""+tempAlarm.connectionName.Replace("\"", "\"\"") +"\""+","+ "\""+tempAlarm.deviceName.Replace("\"", "\"\"") +"\""+","+ "\""+getAlarmDescription(tempAlarm.deviceType, tempAlarm.alarmType) +"\""+","+ "\""+tempAlarm.when +"\""+","+ "\""+tempAlarm.deviceAddress +"\""+",");
+                }
             }
-            file.Close();
+            finally
+            {
+                file.Close();
+            }
         }
 
 
