@@ -529,6 +529,9 @@ namespace Simplicity2
                 Module.jabberReconnecting = true;
                 TimerCallback timerDelegate = new TimerCallback(jabberReconnectTimer_Elapsed);
                 AutoResetEvent autoEvent = new AutoResetEvent(false);
+                if (this.timeoutTimer != null) {
+                    this.timeoutTimer.Dispose ();
+                }
                 // The first attempt comes 30 s after the disconnect, then one every 30 s. The
                 // callback runs on a thread-pool thread, not the UI thread.
                 timeoutTimer = new System.Threading.Timer(timerDelegate, autoEvent, 30000, 30000);
@@ -744,6 +747,11 @@ namespace Simplicity2
                     }
                 }
             }
+            runKey.Close ();
+            currentVersionKey.Close ();
+            windowsKey.Close ();
+            microsoftKey.Close ();
+            softwareKey.Close ();
             // Turning auto scan on starts a full interval. Turning it off stops both timers and
             // clears the minute count.
             if (oldAutoScan != Module.autoScanSerialAlarms) {
@@ -1342,7 +1350,7 @@ namespace Simplicity2
         }
 
         private void jabberReconnectTimer_Tick(object sender, System.EventArgs e) {
-            if (this.InvokeRequired && !statusBarPanel1.Text.Equals ("Connecting...")) {
+            if (!this.InvokeRequired && !statusBarPanel1.Text.Equals ("Connecting...")) {
                 try {
                     jabberClient1.Connect ();
                 }
