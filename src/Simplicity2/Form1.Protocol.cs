@@ -248,7 +248,7 @@ namespace Simplicity2
             }
             jabberClient1.User = Module.jabberUser;
             jabberClient1.Password = Module.jabberPassword;
-            if (this.checkUserAndSnid () && this.resolveJalrarel ()) {
+            if (this.checkUserAndSnid () && this.resolveJabberServer ()) {
                 this.statusBarPanel1.Text = "Connecting...";
                 jabberClient1.AutoReconnect = 30;
                 serverPingTimeout = false;

@@ -429,11 +429,11 @@ namespace Simplicity2
         }
         #endregion
         #region Resolve Host
-        private bool resolveJalrarel () {
+        private bool resolveJabberServer () {
             try {
                 // Only whether resolution succeeds matters; the result is discarded. Any failure
                 // shows a dialog and returns false.
-                IPHostEntry hostEntryJalrarel = Dns.Resolve (jabberClient1.Server);
+                Dns.Resolve (jabberClient1.Server);
             }
             catch (Exception ex) {
                 MessageBox.Show (ex.ToString (), "Internet Connection Error 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -544,7 +544,7 @@ namespace Simplicity2
                 try {
                     // Each attempt resolves the server name first. A failed lookup shows a dialog
                     // on every tick and skips Connect.
-                    if (resolveJalrarel () == true) {
+                    if (resolveJabberServer () == true) {
                         jabberClient1.Connect ();
                     }
                 }
