@@ -43,7 +43,7 @@ namespace Simplicity2
         private string sendFrame (SimplicityConnection sc, string hex) {
             string frame = ":" + hex + System.Convert.ToString (calculate_LRC2 (hex), 16).PadLeft (2, '0');
             string reply = null;
-            if (sc.deviceType == (int)Module.RS232CONNECTION) {
+            if (sc.deviceType == Module.RS232CONNECTION) {
                 SerialPort port = new SerialPort ("COM" + sc.serialPort, 9600);
                 port.ReadTimeout = 100;
                 port.NewLine = "\r\n";
@@ -179,7 +179,7 @@ namespace Simplicity2
         private void autoScanAlarms () {
             if (Module.autoScanSerialAlarms) {
                 foreach (TreeNode connectionNode in treeView1.Nodes[0].Nodes) {
-                    if (((SimplicityConnection)globalConnections[Convert.ToInt32 (connectionNode.Tag)]).deviceType == (int)Module.RS232CONNECTION) {
+                    if (((SimplicityConnection)globalConnections[Convert.ToInt32 (connectionNode.Tag)]).deviceType == Module.RS232CONNECTION) {
                         this.scanConnectionAlarms (connectionNode);
                     }
                 }
@@ -299,7 +299,7 @@ namespace Simplicity2
                 Module.messageTransferDone = 1;
             }
             foreach (SimplicityConnection sc in globalConnections) {
-                if (sc.deviceType != (int)Module.JABBERCONNECTION || !sc.SNID.Equals (snid)) {
+                if (sc.deviceType != Module.JABBERCONNECTION || !sc.SNID.Equals (snid)) {
                     continue;
                 }
                 if (hex.StartsWith ("FF2B83") && hex.Length >= 8) {

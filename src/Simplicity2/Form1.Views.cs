@@ -201,7 +201,7 @@ namespace Simplicity2
                 SimplicityConnection sc = (SimplicityConnection)globalConnections[Convert.ToInt32 (e.Node.Tag)];
                 string[] rows = {
                     "Connection Name", sc.name, "SNID", sc.SNID,
-                    "Connection Type", (sc.deviceType == (int)Module.JABBERCONNECTION) ? "Internet" : "RS232",
+                    "Connection Type", (sc.deviceType == Module.JABBERCONNECTION) ? "Internet" : "RS232",
                     "Serial Port", Convert.ToString (sc.serialPort), "Building Name", sc.buildingName,
                     "Address Line 1", sc.addressLine1, "Address Line 2", sc.addressLine2, "City", sc.city,
                     "State", sc.state, "Zip Code", sc.zipCode, "", "", "Contact 1", sc.contact1,

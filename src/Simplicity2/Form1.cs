@@ -167,22 +167,22 @@ namespace Simplicity2
             // each one does.
             switch(toolBar1.Buttons.IndexOf(e.Button)) {
                 case 0 :
-                    Form connectionform = new connectionDlg(jabberRoster, onlineJabberRoster);
+                    connectionDlg connectionform = new connectionDlg(jabberRoster, onlineJabberRoster);
                     connectionform.ShowDialog();
-                    if(((connectionDlg)connectionform).connectionAdded == true) {
+                    if(connectionform.connectionAdded == true) {
                         //add new connection to global connections
-                        globalConnections.Add(((connectionDlg)connectionform).newSimplicityConnection);
+                        globalConnections.Add(connectionform.newSimplicityConnection);
                         // New connections always go under the root, so the root is selected and
                         // used as the parent below.
                         treeView1.SelectedNode = treeView1.Nodes[0];
                         //add new connection to tree
-                        TreeNode newTreeNode = new TreeNode(((connectionDlg)connectionform).newSimplicityConnection.name);
+                        TreeNode newTreeNode = new TreeNode(connectionform.newSimplicityConnection.name);
                         // The Tag is the index taken after Add, so the third connection added gets
                         // "2".
                         newTreeNode.Tag = Convert.ToString(globalConnections.Count-1);
                         // Image 5 marks Jabber connections and 6 serial ones. updateTreeNodeStatus
                         // switches offline Jabber connections to 7.
-                        if(((connectionDlg)connectionform).newSimplicityConnection.deviceType == (int)Module.JABBERCONNECTION) {
+                        if(connectionform.newSimplicityConnection.deviceType == Module.JABBERCONNECTION) {
                             newTreeNode.ImageIndex = 5;
                             newTreeNode.SelectedImageIndex = 5;
                         }
@@ -195,9 +195,9 @@ namespace Simplicity2
                         Module.fileChanged = true;
                         this.updateTreeNodeStatus();
                         //If new jabber connection is online, request security access and request bulk data
-                        if (((connectionDlg)connectionform).newSimplicityConnection.deviceType == (int)Module.JABBERCONNECTION && Form1.onlineJabberRoster.IndexOf (((connectionDlg)connectionform).newSimplicityConnection.SNID) != -1) {
-                            jabberRequestSecurityAccess (((connectionDlg)connectionform).newSimplicityConnection.SNID);
-                            jabberBulkData (((connectionDlg)connectionform).newSimplicityConnection.SNID);
+                        if (connectionform.newSimplicityConnection.deviceType == Module.JABBERCONNECTION && Form1.onlineJabberRoster.IndexOf (connectionform.newSimplicityConnection.SNID) != -1) {
+                            jabberRequestSecurityAccess (connectionform.newSimplicityConnection.SNID);
+                            jabberBulkData (connectionform.newSimplicityConnection.SNID);
                         }
                     }
                     break;
@@ -268,16 +268,16 @@ namespace Simplicity2
         }
 
         private void contextMenuAddNewNode(object sender, System.EventArgs e) {
-            Form connectionform = new connectionDlg(jabberRoster, onlineJabberRoster);
+            connectionDlg connectionform = new connectionDlg(jabberRoster, onlineJabberRoster);
             connectionform.ShowDialog();
-            if(((connectionDlg)connectionform).connectionAdded == true) {
+            if(connectionform.connectionAdded == true) {
                 //add new connection to global connections
-                globalConnections.Add(((connectionDlg)connectionform).newSimplicityConnection);
+                globalConnections.Add(connectionform.newSimplicityConnection);
                 treeView1.SelectedNode = treeView1.Nodes[0];
                 //add new connection to tree
-                TreeNode newTreeNode = new TreeNode(((connectionDlg)connectionform).newSimplicityConnection.name);
+                TreeNode newTreeNode = new TreeNode(connectionform.newSimplicityConnection.name);
                 newTreeNode.Tag = Convert.ToString(globalConnections.Count-1);
-                if (((connectionDlg)connectionform).newSimplicityConnection.deviceType == (int)Module.JABBERCONNECTION) {
+                if (connectionform.newSimplicityConnection.deviceType == Module.JABBERCONNECTION) {
                     newTreeNode.ImageIndex = 5;
                     newTreeNode.SelectedImageIndex = 5;
                 }
@@ -289,9 +289,9 @@ namespace Simplicity2
                 this.treeView1.ExpandAll();
                 this.updateTreeNodeStatus();
                 Module.fileChanged = true;
-                if (((connectionDlg)connectionform).newSimplicityConnection.deviceType == (int)Module.JABBERCONNECTION && Form1.onlineJabberRoster.IndexOf (((connectionDlg)connectionform).newSimplicityConnection.SNID) != -1) {
-                    jabberRequestSecurityAccess (((connectionDlg)connectionform).newSimplicityConnection.SNID);
-                    jabberBulkData (((connectionDlg)connectionform).newSimplicityConnection.SNID);
+                if (connectionform.newSimplicityConnection.deviceType == Module.JABBERCONNECTION && Form1.onlineJabberRoster.IndexOf (connectionform.newSimplicityConnection.SNID) != -1) {
+                    jabberRequestSecurityAccess (connectionform.newSimplicityConnection.SNID);
+                    jabberBulkData (connectionform.newSimplicityConnection.SNID);
                 }
             }
         }
@@ -521,7 +521,7 @@ namespace Simplicity2
             this.updateTreeNodeStatus();
             textBox1.Clear ();
             for (int i=0; i<globalConnections.Count; i++) {     //reset security access to none for all connections
-                ((SimplicityConnection)globalConnections[i]).securityLevel = (int)Module.SECURITYNONE;
+                ((SimplicityConnection)globalConnections[i]).securityLevel = Module.SECURITYNONE;
             }
             // Retries start only when AutoReconnect is positive and both user and password are
             // non-empty.
@@ -730,7 +730,7 @@ namespace Simplicity2
             Microsoft.Win32.RegistryKey runKey = currentVersionKey.OpenSubKey("Run",true);
             string[] valueNames = runKey.GetValueNames ();
             bool startValueExists = ((IList)valueNames).Contains("Simplicity2");
-            Form optionsDialog = new optionsDlg();
+            optionsDlg optionsDialog = new optionsDlg();
             optionsDialog.ShowDialog();
             if((((optionsDlg)optionsDialog).changesApplied) == macUpdate) {
                 this.saveRegistry();
@@ -900,17 +900,17 @@ namespace Simplicity2
             for (int i=0; i<node.Nodes.Count; i++) {
                 int tempGlobalConnectionsIndex = Convert.ToInt32 (node.Nodes[i].Tag);
                 // A Jabber connection not in onlineJabberRoster is shown red with image 7.
-                if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == (int)Module.JABBERCONNECTION && onlineJabberRoster.IndexOf (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).SNID) == -1) {
+                if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == Module.JABBERCONNECTION && onlineJabberRoster.IndexOf (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).SNID) == -1) {
                     node.Nodes[i].ImageIndex = 7;
                     node.Nodes[i].SelectedImageIndex = 7;
                     node.Nodes[i].ForeColor = Color.Red;
                 }
-                else if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == (int)Module.JABBERCONNECTION) {
+                else if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == Module.JABBERCONNECTION) {
                     node.Nodes[i].ImageIndex = 5;
                     node.Nodes[i].SelectedImageIndex = 5;
                     node.Nodes[i].ForeColor = Color.Black;
                 }
-                else if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == (int)Module.RS232CONNECTION) {
+                else if (((SimplicityConnection)globalConnections[tempGlobalConnectionsIndex]).deviceType == Module.RS232CONNECTION) {
                     node.Nodes[i].ImageIndex = 6;
                     node.Nodes[i].SelectedImageIndex = 6;
                     node.Nodes[i].ForeColor = Color.Black;
@@ -1089,7 +1089,7 @@ namespace Simplicity2
             int globalConnectionIndex = Convert.ToInt32 ( treeView1.SelectedNode.Tag );
             SimplicityConnection tempConn = (SimplicityConnection) Form1.globalConnections [globalConnectionIndex];
             if (Module.connectedToInternet) {
-                if (tempConn.deviceType == (int)Module.JABBERCONNECTION && tempConn.securityLevel < (int)Module.SECURITYSEEONLINE) {
+                if (tempConn.deviceType == Module.JABBERCONNECTION && tempConn.securityLevel < Module.SECURITYSEEONLINE) {
                     MessageBox.Show ("Access denied.", "Security Permissions Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else if (Form1.onlineJabberRoster.Contains (tempConn.SNID) == false) {
@@ -1111,7 +1111,7 @@ namespace Simplicity2
             int globalConnectionIndex = Convert.ToInt32 ( treeView1.SelectedNode.Tag );
             SimplicityConnection tempConn = (SimplicityConnection) Form1.globalConnections [globalConnectionIndex];
             if (Module.connectedToInternet) {
-                if (tempConn.deviceType == (int)Module.JABBERCONNECTION && tempConn.securityLevel < (int)Module.SECURITYSEEONLINE) {
+                if (tempConn.deviceType == Module.JABBERCONNECTION && tempConn.securityLevel < Module.SECURITYSEEONLINE) {
                     MessageBox.Show ("Access denied.", "Security Permissions Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else if (Form1.onlineJabberRoster.Contains (tempConn.SNID) == false) {
@@ -1375,11 +1375,11 @@ namespace Simplicity2
                 else if (tempNode.Parent.Parent == null) {
                     int connectionIndex = Convert.ToInt32 (tempNode.Tag);
                     SimplicityConnection tempSC = (SimplicityConnection)globalConnections[connectionIndex];
-                    if (tempSC.deviceType == (int)Module.JABBERCONNECTION && onlineJabberRoster.IndexOf (tempSC.SNID) != -1 && Module.connectedToInternet) {
+                    if (tempSC.deviceType == Module.JABBERCONNECTION && onlineJabberRoster.IndexOf (tempSC.SNID) != -1 && Module.connectedToInternet) {
                         treeViewToolTip1.RemoveAll();
                         treeViewToolTip1.SetToolTip (treeView1, tempSC.name+" - Online");
                     }
-                    else if (tempSC.deviceType == (int)Module.JABBERCONNECTION && Module.connectedToInternet) {
+                    else if (tempSC.deviceType == Module.JABBERCONNECTION && Module.connectedToInternet) {
                         treeViewToolTip1.RemoveAll();
                         treeViewToolTip1.SetToolTip (treeView1, tempSC.name+" - Offline");
                     }
