@@ -718,7 +718,6 @@ namespace Simplicity2
         }
 
         private void optionsMenuItem_Click(object sender, System.EventArgs e) {
-            bool macUpdate = true;
             int oldFrequency = Module.alarmAutoScanFrequency;
             bool oldAutoScan = Module.autoScanSerialAlarms;
             // Opening these keys writable needs write access to HKLM, even when the autostart
@@ -732,7 +731,7 @@ namespace Simplicity2
             bool startValueExists = ((IList)valueNames).Contains("Simplicity2");
             optionsDlg optionsDialog = new optionsDlg();
             optionsDialog.ShowDialog();
-            if((((optionsDlg)optionsDialog).changesApplied) == macUpdate) {
+            if(optionsDialog.changesApplied) {
                 this.saveRegistry();
                 // The Run value is written or deleted only when the setting differs from what the
                 // registry already holds.
