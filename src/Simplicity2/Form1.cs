@@ -704,8 +704,8 @@ namespace Simplicity2
             // FF2B83616200.
             string txt = "FF2B83"+snidt+"00";
 			// PadLeft keeps a checksum below 0x10 at two digits, e.g. 0x0A becomes "0a".
-			string id = System.Convert.ToString(calculate_LRC2(txt), 16).PadLeft(2, '0');
-			txt = ":" + txt + id;
+			string lrc = System.Convert.ToString(calculate_LRC2(txt), 16).PadLeft(2, '0');
+			txt = ":" + txt + lrc;
             msgNode.Body = txt;
             Form1.jabberClient1.Write (msgNode);
         }
@@ -1126,9 +1126,8 @@ namespace Simplicity2
                     progressBar1.Show ();
 
                     this.disableControls ();
-                    // Despite the variable name this is ASCII, so each non-ASCII character is sent
-                    // as '?'.
-                    System.Text.Encoding utf8 = System.Text.Encoding.ASCII;
+                    // Each non-ASCII character is sent as '?'.
+                    System.Text.Encoding ascii = System.Text.Encoding.ASCII;
 
                     // The same Message node is written twelve times, with only Body changed
                     // between writes.
@@ -1138,8 +1137,7 @@ namespace Simplicity2
                     jabber.JID jidto = new jabber.JID (tempConn.SNID+"@chat.example");
                     msgNode.To = jidto;
                     string bodyBin;
-                    string bodyBin2;
-                    string id;
+                    string lrc;
 
                     //build name message here and send
                     string name = (string)myGrid[4,1];
@@ -1148,7 +1146,7 @@ namespace Simplicity2
                     if (name.Equals ("")) {
                         name = " ";
                     }
-                    byte[] temp = utf8.GetBytes (name);
+                    byte[] temp = ascii.GetBytes (name);
                     name = "";
                     for (int i=0; i<temp.Length; i++) {
                         name = name + System.Convert.ToString(temp[i], 16);
@@ -1158,8 +1156,8 @@ namespace Simplicity2
                     // "06", and a single space gives "00". The checksum covers prefix, length and
                     // payload but not the ':'.
                     name = "FF2B900480"+Convert.ToString ((name.Length-2)/2, 16).PadLeft (2, '0') + name;
-                    id = System.Convert.ToString (calculate_LRC2 (name), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+name+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (name), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+name+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1168,14 +1166,14 @@ namespace Simplicity2
                     if (addressLine1.Equals ("")) {
                         addressLine1 = " ";
                     }
-                    temp = utf8.GetBytes (addressLine1);
+                    temp = ascii.GetBytes (addressLine1);
                     addressLine1 = "";
                     for (int i=0; i<temp.Length; i++) {
                         addressLine1 = addressLine1 + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900481"+System.Convert.ToString ((addressLine1.Length-2)/2, 16).PadLeft (2, '0') + addressLine1;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1184,14 +1182,14 @@ namespace Simplicity2
                     if (addressLine2.Equals ("")) {
                         addressLine2 = " ";
                     }
-                    temp = utf8.GetBytes (addressLine2);
+                    temp = ascii.GetBytes (addressLine2);
                     addressLine2 = "";
                     for (int i=0; i<temp.Length; i++) {
                         addressLine2 = addressLine2 + System.Convert.ToString(temp[i], 16);
                     }
-                    bodyBin2 = "FF2B900482"+System.Convert.ToString ((addressLine2.Length-2)/2, 16).PadLeft (2, '0') + addressLine2;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin2), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin2+id;
+                    bodyBin = "FF2B900482"+System.Convert.ToString ((addressLine2.Length-2)/2, 16).PadLeft (2, '0') + addressLine2;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1200,14 +1198,14 @@ namespace Simplicity2
                     if (city.Equals ("")) {
                         city = " ";
                     }
-                    temp = utf8.GetBytes (city);
+                    temp = ascii.GetBytes (city);
                     city = "";
                     for (int i=0; i<temp.Length; i++) {
                         city = city + System.Convert.ToString(temp[i], 16);
                     }
-                    bodyBin2 = "FF2B900483"+System.Convert.ToString ((city.Length-2)/2, 16).PadLeft (2, '0') + city;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin2), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin2+id;
+                    bodyBin = "FF2B900483"+System.Convert.ToString ((city.Length-2)/2, 16).PadLeft (2, '0') + city;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1216,14 +1214,14 @@ namespace Simplicity2
                     if (state.Equals ("")) {
                         state = " ";
                     }
-                    temp = utf8.GetBytes (state);
+                    temp = ascii.GetBytes (state);
                     state = "";
                     for (int i=0; i<temp.Length; i++) {
                         state = state + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900484"+System.Convert.ToString ((state.Length-2)/2, 16).PadLeft (2, '0') + state;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1232,14 +1230,14 @@ namespace Simplicity2
                     if (zipCode.Equals ("")) {
                         zipCode = " ";
                     }
-                    temp = utf8.GetBytes (zipCode);
+                    temp = ascii.GetBytes (zipCode);
                     zipCode = "";
                     for (int i=0; i<temp.Length; i++) {
                         zipCode = zipCode + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900485"+System.Convert.ToString ((zipCode.Length-2)/2, 16).PadLeft (2, '0') + zipCode;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1248,14 +1246,14 @@ namespace Simplicity2
                     if (contact1.Equals ("")) {
                         contact1 = " ";
                     }
-                    temp = utf8.GetBytes (contact1);
+                    temp = ascii.GetBytes (contact1);
                     contact1 = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact1 = contact1 + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900486"+System.Convert.ToString ((contact1.Length-2)/2, 16).PadLeft (2, '0') + contact1;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1264,14 +1262,14 @@ namespace Simplicity2
                     if (contact1Office.Equals ("")) {
                         contact1Office = " ";
                     }
-                    temp = utf8.GetBytes (contact1Office);
+                    temp = ascii.GetBytes (contact1Office);
                     contact1Office = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact1Office = contact1Office + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900487"+System.Convert.ToString ((contact1Office.Length-2)/2, 16).PadLeft (2, '0') + contact1Office;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1280,14 +1278,14 @@ namespace Simplicity2
                     if (contact1Mobile.Equals ("")) {
                         contact1Mobile = " ";
                     }
-                    temp = utf8.GetBytes (contact1Mobile);
+                    temp = ascii.GetBytes (contact1Mobile);
                     contact1Mobile = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact1Mobile = contact1Mobile + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900488"+System.Convert.ToString ((contact1Mobile.Length-2)/2, 16).PadLeft (2, '0') + contact1Mobile;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1296,14 +1294,14 @@ namespace Simplicity2
                     if (contact2.Equals ("")) {
                         contact2 = " ";
                     }
-                    temp = utf8.GetBytes (contact2);
+                    temp = ascii.GetBytes (contact2);
                     contact2 = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact2 = contact2 + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B900489"+System.Convert.ToString ((contact2.Length-2)/2, 16).PadLeft (2, '0') + contact2;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1312,14 +1310,14 @@ namespace Simplicity2
                     if (contact2Office.Equals ("")) {
                         contact2Office = " ";
                     }
-                    temp = utf8.GetBytes (contact2Office);
+                    temp = ascii.GetBytes (contact2Office);
                     contact2Office = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact2Office = contact2Office + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B90048A"+System.Convert.ToString ((contact2Office.Length-2)/2, 16).PadLeft (2, '0') + contact2Office;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
@@ -1328,14 +1326,14 @@ namespace Simplicity2
                     if (contact2Mobile.Equals ("")) {
                         contact2Mobile = " ";
                     }
-                    temp = utf8.GetBytes (contact2Mobile);
+                    temp = ascii.GetBytes (contact2Mobile);
                     contact2Mobile = "";
                     for (int i=0; i<temp.Length; i++) {
                         contact2Mobile = contact2Mobile + System.Convert.ToString(temp[i], 16);
                     }
                     bodyBin = "FF2B90048B"+System.Convert.ToString ((contact2Mobile.Length-2)/2, 16).PadLeft (2, '0') + contact2Mobile;
-                    id = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
-                    msgNode.Body = ":"+bodyBin+id;
+                    lrc = System.Convert.ToString (calculate_LRC2 (bodyBin), 16).PadLeft (2, '0');
+                    msgNode.Body = ":"+bodyBin+lrc;
                     Form1.jabberClient1.Write (msgNode);
                     progressBar1.Increment (1);
 
