@@ -954,8 +954,7 @@ namespace Simplicity2
                         tempAlarm.connectionName = alarmNode.Attributes.GetNamedItem ("connectionName").Value;
                         tempAlarm.deviceName = alarmNode.Attributes.GetNamedItem ("deviceName").Value;
                         tempAlarm.alarmType = Convert.ToInt32 (alarmNode.Attributes.GetNamedItem ("alarmType").Value);
-                        DateTime theCurrentDate = Convert.ToDateTime (alarmNode.Attributes.GetNamedItem ("when").Value);
-                        tempAlarm.when = theCurrentDate;
+                        tempAlarm.when = Convert.ToDateTime (alarmNode.Attributes.GetNamedItem ("when").Value);
                         tempAlarm.deviceAddress = Convert.ToInt32 (alarmNode.Attributes.GetNamedItem ("deviceAddress").Value);
                         tempAlarm.deviceType = Convert.ToInt32 (alarmNode.Attributes.GetNamedItem ("deviceType").Value);
                         alarmList.Add (tempAlarm);
@@ -1398,8 +1397,6 @@ namespace Simplicity2
         private string getAlarmDescription (int boardType, int alarmType) {
             XmlDocument alarmDesc = new XmlDocument ();
             alarmDesc.Load (this.programDirectory+"Alarms.xml");
-            string tempDesc;
-            tempDesc = "";
             XmlNode defaultNode = null;
             XmlNode alarmFile = alarmDesc.DocumentElement;
             // The board group is matched by an ID equal to boardType in decimal. If that group
@@ -1420,7 +1417,7 @@ namespace Simplicity2
                     defaultNode = alarmNode;
                 }
             }
-            if (tempDesc.Equals ("") && defaultNode != null) {
+            if (defaultNode != null) {
                 for (int j=0; j<defaultNode.ChildNodes.Count; j++) {
                     XmlNode numberNode = defaultNode.ChildNodes[j];
                     if (numberNode.Attributes.GetNamedItem ("number").Value.Equals (Convert.ToString (alarmType))) {
@@ -1428,7 +1425,7 @@ namespace Simplicity2
                     }
                 }
             }
-            return tempDesc;
+            return "";
         }
 
         private void treeView1_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
@@ -1486,15 +1483,15 @@ namespace Simplicity2
             // Nothing is sent unless the dialog leaves both a tree and options set.
             if (milDefaults.rootConnectionsNode != null && milDefaults.allOptions != null) {
                 this.disableControls ();
-                TreeNode tempNode = milDefaults.rootConnectionsNode;
-                for (int i=0; i<tempNode.Nodes.Count; i++) {
-                    TreeNode tempNode2 = tempNode.Nodes[i];
-                    for (int j=0; j<tempNode2.Nodes.Count; j++) {
-                        TreeNode deviceTreeNode = tempNode2.Nodes[j];
+                TreeNode connectionsNode = milDefaults.rootConnectionsNode;
+                for (int i=0; i<connectionsNode.Nodes.Count; i++) {
+                    TreeNode connectionNode = connectionsNode.Nodes[i];
+                    for (int j=0; j<connectionNode.Nodes.Count; j++) {
+                        TreeNode deviceTreeNode = connectionNode.Nodes[j];
                         // Only ticked device nodes are sent. Ticks on connection nodes are not
                         // read.
                         if (deviceTreeNode.Checked) {
-                            SimplicityConnection sc = (SimplicityConnection)Form1.globalConnections[Convert.ToInt32 (tempNode2.Tag)];
+                            SimplicityConnection sc = (SimplicityConnection)Form1.globalConnections[Convert.ToInt32 (connectionNode.Tag)];
                             Device device = (Device)deviceTreeNode.Tag;
                             this.sendOptionsToMillenium (sc, device, milDefaults.allOptions);
                         }
