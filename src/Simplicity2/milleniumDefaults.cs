@@ -155,12 +155,9 @@ namespace Simplicity2
                 MessageBox.Show(except.ToString(), programDirectory + "milleniumDefaults.xml", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // On a load failure the form closes before any option is built.
                 this.Close();
-                except.ToString();
                 return;
             }
-            XmlNode child = xmld.DocumentElement;
-
-            addOptions(child, 10, null);
+            addOptions(xmld.DocumentElement, 10, null);
         }
 
         private void addOptions(XmlNode option, int left, CheckBox parentCheckBox)
@@ -192,7 +189,6 @@ namespace Simplicity2
                 tempOption.mask = Convert.ToInt32(option.Attributes.GetNamedItem("mask").Value);
                 // Limits and default are stored scaled as raw * multiplier + offset. With min 0,
                 // max 100, default 50, multiplier 0.1 and offset 2 they become 2, 12 and 7.
-                tempOption.minVal = ((Convert.ToDecimal(option.Attributes.GetNamedItem("min").Value)) * tempOption.multiplier) + (tempOption.offset);
                 tempOption.minVal = ((Convert.ToDecimal(option.Attributes.GetNamedItem("min").Value)) * tempOption.multiplier) + (tempOption.offset);
                 tempOption.maxVal = ((Convert.ToDecimal(option.Attributes.GetNamedItem("max").Value)) * tempOption.multiplier) + (tempOption.offset);
                 tempOption.defaultVal = ((Convert.ToDecimal(option.Attributes.GetNamedItem("default").Value)) * tempOption.multiplier) + (tempOption.offset);
@@ -242,7 +238,7 @@ namespace Simplicity2
                     if ((tempOption.defaultVal < 1)&&(tempOption.defaultVal > 0))
                     {
                         NUD1.DecimalPlaces = 3;
-                        NUD1.Increment = (decimal)0.001;
+                        NUD1.Increment = 0.001m;
                     }
                     NUD1.Value = tempOption.defaultVal;
                     NUD1.Tag = tempOption;
@@ -280,7 +276,7 @@ namespace Simplicity2
             DefaultOption currentOption;
             rootConnectionsNode = treeView1.Nodes[0];
             TreeNode currentConnectionNode;
-            bool error = false;
+            bool unitChecked = false;
 
             //check to see if anything is checked
             for (int x1 = 0; x1 < rootConnectionsNode.Nodes.Count; x1++)
@@ -288,15 +284,14 @@ namespace Simplicity2
                 currentConnectionNode = rootConnectionsNode.Nodes[x1];
                 for (int x2 = 0; x2 < currentConnectionNode.Nodes.Count; x2++)
                 {
-                    // Only device-level nodes count. error ends up true when at least one of them
-                    // is checked.
+                    // Only device-level nodes count.
                     if (currentConnectionNode.Nodes[x2].Checked == true)
                     {
-                        error = true;
+                        unitChecked = true;
                     }//if one of the nodes is checked 
                 }//for
             }//for
-            if (!error)
+            if (!unitChecked)
             {
                 MessageBox.Show("No units are selected in the treeview.","Millenium Update",MessageBoxButtons.OK,MessageBoxIcon.Information);
                 return;
