@@ -120,15 +120,15 @@ namespace Simplicity2
         /// </summary>
         private string getAlarmDescription(int deviceType, int alarmType)
         {
-            XmlNode options, child, defaultNode = null;
-            XmlDocument optionsList = new XmlDocument();
-            optionsList.Load(programDirectory + "Alarms.xml");
+            XmlNode groups, child, defaultNode = null;
+            XmlDocument alarmsFile = new XmlDocument();
+            alarmsFile.Load(programDirectory + "Alarms.xml");
             string returnString = "";
             XmlNode childNode;
-            options = optionsList.DocumentElement;
-            for (int x1 = 0; x1 < options.ChildNodes.Count; x1++)
+            groups = alarmsFile.DocumentElement;
+            for (int x1 = 0; x1 < groups.ChildNodes.Count; x1++)
             {
-                childNode = options.ChildNodes[x1];
+                childNode = groups.ChildNodes[x1];
                 // Every group under the root element must carry an ID attribute, or this throws.
                 if (childNode.Attributes.GetNamedItem("ID").Value.Equals(Convert.ToString(deviceType)))
                 {
@@ -173,8 +173,6 @@ namespace Simplicity2
             // These public fields stay the empty strings set in Load if the dialog is closed any
             // other way.
             connectionName = (string)dataGrid1[currentCell.RowNumber, 0];
-
-            currentCell = dataGrid1.CurrentCell;
             deviceName = (string)dataGrid1[currentCell.RowNumber, 1];
 
             this.Close();
@@ -194,19 +192,19 @@ namespace Simplicity2
             // recorded alarms outside the dialog.
             alarmList.Clear();
             dataTable1.Rows.Clear();
-            TreeNode gridNode, currentTreeNode;
+            TreeNode deviceNode, currentTreeNode;
 
             // Resets every device under every connection. Connection-level nodes are left alone,
             // and each device node's Tag must be a Device.
             for (int x1 = 0; x1 < myConnections.Nodes.Count; x1++)
             {
-                currentTreeNode = (TreeNode)myConnections.Nodes[x1];
+                currentTreeNode = myConnections.Nodes[x1];
                 for (int x2 = 0; x2 < currentTreeNode.Nodes.Count; x2++)
                 {
-                    gridNode = (TreeNode)currentTreeNode.Nodes[x2];
-                    gridNode.ImageIndex = 3;
-                    gridNode.SelectedImageIndex = 3;
-                    ((Device)gridNode.Tag).activeAlarm = 0;
+                    deviceNode = currentTreeNode.Nodes[x2];
+                    deviceNode.ImageIndex = 3;
+                    deviceNode.SelectedImageIndex = 3;
+                    ((Device)deviceNode.Tag).activeAlarm = 0;
                 }//for
             }//for
             // Flags the loaded file as changed, since clearing altered the device alarm state.
