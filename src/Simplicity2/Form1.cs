@@ -464,7 +464,7 @@ namespace Simplicity2
             uint uSum = 0;
 
             if (usDataLen != 0) {
-                uIndex = (uint)usDataLen;
+                uIndex = usDataLen;
                 do {
                     // Casting each sbyte to byte counts values above 7F as 128..255 rather than as
                     // negatives.
@@ -613,7 +613,7 @@ namespace Simplicity2
                         // probe then asks the server for the unit's current presence.
                         jabber.protocol.iq.RosterIQ iqNode = new jabber.protocol.iq.RosterIQ(Form1.jabberClient1.Document);
                         iqNode.Type = jabber.protocol.client.IQType.set;
-                        jabber.protocol.iq.Item itemNode = (jabber.protocol.iq.Item)(iqNode.Query as jabber.protocol.iq.Roster).AddItem ();
+                        jabber.protocol.iq.Item itemNode = (iqNode.Query as jabber.protocol.iq.Roster).AddItem ();
                         itemNode.JID = jid;
                         itemNode.Nickname = pres.From.User;
                         Form1.jabberClient1.Write (iqNode);
@@ -647,7 +647,7 @@ namespace Simplicity2
                         jabber.JID jid = new jabber.JID (pres.From.ToString());
                         jabber.protocol.iq.RosterIQ iqNode = new jabber.protocol.iq.RosterIQ(Form1.jabberClient1.Document);
                         iqNode.Type = jabber.protocol.client.IQType.set;
-                        jabber.protocol.iq.Item itemNode = (jabber.protocol.iq.Item)(iqNode.Query as jabber.protocol.iq.Roster).AddItem ();
+                        jabber.protocol.iq.Item itemNode = (iqNode.Query as jabber.protocol.iq.Roster).AddItem ();
                         itemNode.JID = jid;
                         // A roster set with subscription remove deletes the item from the server
                         // roster.
